@@ -4,10 +4,8 @@ using System.Runtime.CompilerServices;
 using Lip;
 using UniRx;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
-using Random = UnityEngine.Random;
 
 /// <summary>
 /// Hosts the account web view: loads local pages, handles their messages, forwards sign-up and

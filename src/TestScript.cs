@@ -5,8 +5,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UniRx;
-using Google.ProtocolBuffers;
-using Google2u;
 
 
 

@@ -2,7 +2,6 @@ using System;
 using FFmpeg.AutoGen;
 using Gvr.Internal;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace Gvr.Internal
 {
