@@ -43,7 +43,7 @@ namespace Lip
                     // Unknown keys return before the save, so they cause no write.
                     return;
             }
-            SettingDataRepository.Instance.Update(this);
+            SettingDataRepository.Instance.Store(this);
         }
     }
 }
