@@ -160,4 +160,15 @@ public abstract class AppTest : IDisposable
         Until(() => done, "sign-up");
         return (name, password);
     }
+
+    /// <summary>A new user's identify from the server, stored as the app's credential.</summary>
+    protected static string LoginNewUser()
+    {
+        var user = NewUser();
+        string identify = null;
+        Lip.Login.RequestAsync(new Lip.Login.Request { UserName = user.Name, Password = user.Password }).Subscribe(r => identify = r.Content.Identify);
+        Until(() => identify != null, "log-in");
+        CredentialDataRepository.Instance.Store(new CredentialData { Identify = identify });
+        return identify;
+    }
 }

@@ -7,19 +7,10 @@ using Xunit;
 /// <summary>Start-up, the global menu and the lobby.</summary>
 public class MenuTests : AppTest
 {
-    static string LoginNewUser()
-    {
-        var user = NewUser();
-        string identify = null;
-        Login.RequestAsync(new Login.Request { UserName = user.Name, Password = user.Password }).Subscribe(r => identify = r.Content.Identify);
-        Until(() => identify != null, "log-in");
-        return identify;
-    }
-
     [Fact]
     public void StartUpFetchesTheCatalogueLogsTheStoredUserInAndOpensTheMenuAtTop()
     {
-        CredentialDataRepository.Instance.Store(new CredentialData { Identify = LoginNewUser() });
+        LoginNewUser();
         StartApp();
         Assert.Contains("POST /version -> OK", Log);
         Assert.Equal(10, ContentInfoRepository.Instance.Refresh().Contents.Count);
