@@ -430,7 +430,7 @@ public class PlayerScene : MonoBehaviour {
       });
 
       if (downloadInfo == null) {
-        yield return AlertUtil.ShowAlert(gameObject, "X002");
+        yield return AlertUtil.ShowAlert(gameObject, "X002").StartAsCoroutine();
         yield break;
       }
 
