@@ -17,7 +17,13 @@ namespace Example
     {
         static int waitFrames;
 
-        public static bool Waiting => waitFrames-- > 0;
+        /// <summary>True while a wait command still holds the next frame's command back.</summary>
+        public static bool Waiting()
+        {
+            if (waitFrames == 0) return false;
+            waitFrames--;
+            return true;
+        }
 
         static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
 

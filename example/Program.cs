@@ -37,7 +37,7 @@ namespace Example
                 frames++;
                 var ahead = frames * FrameTime - clock.Elapsed.TotalSeconds;
                 if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
-                if (Commands.Waiting) continue;
+                if (Commands.Waiting()) continue;
                 if (lines.TryTake(out var command) && !Commands.Run(command)) break;
                 if (lines.IsCompleted) break;
             }

@@ -139,7 +139,7 @@ public class MovieTests : AppTest
         Run("touch 500 500");
         Wait(0.5f);
         Run("release");
-        Wait(1.5f);
+        Wait(1.2f);
         Assert.Equal(500f, Find("TopPanel").transform.position.y);
         Wait(3.5f);
         Assert.Equal(740f, Find("TopPanel").transform.position.y);

@@ -31,7 +31,7 @@ namespace UnityEngine
             return Instantiate(original, null, false);
         }
 
-        /// <summary>A prefab (or scene object) is copied afresh; other assets are shared.</summary>
+        /// <summary>A prefab is built afresh under the parent; any other asset is shared as it is.</summary>
         public static Object Instantiate(Object original, Transform parent, bool worldPositionStays)
         {
             var go = original as GameObject;
@@ -157,16 +157,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return gameObject.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return gameObject.GetComponent(type);
-        }
-
-        public Component GetComponent(string type)
-        {
-            return gameObject.GetComponent(type);
         }
     }
 
@@ -618,7 +608,6 @@ namespace UnityEngine
                 var c = go.AddComponent(ComponentType(typeName));
                 if (c is UI.Text text) text.text = (string)json["text"] ?? string.Empty;
             }
-            if (json["active"]?.Value<bool>() == false) go.SetActive(false);
             foreach (var child in json["children"]?.Children<JObject>() ?? Enumerable.Empty<JObject>())
                 FromPrefab(child, go.transform);
             return go;

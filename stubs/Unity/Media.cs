@@ -42,17 +42,10 @@ namespace UnityEngine
     {
         public AudioClip clip { get; set; }
         public float time { get; set; }
-        public bool isPlaying { get; private set; }
 
-        public void Play()
-        {
-            isPlaying = true;
-        }
+        public void Play() { }
 
-        public void Pause()
-        {
-            isPlaying = false;
-        }
+        public void Pause() { }
     }
 
     public class AssetBundleRequest : AsyncOperation
@@ -123,7 +116,7 @@ namespace UnityEngine.Networking
     public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     /// <summary>A real HTTP GET whose body goes to the download handler's file.</summary>
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         public const string kHttpVerbGET = "GET";
         readonly string url;
@@ -162,7 +155,5 @@ namespace UnityEngine.Networking
             });
             return operation;
         }
-
-        public void Dispose() { }
     }
 }

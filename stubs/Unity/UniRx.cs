@@ -27,14 +27,14 @@ namespace UniRx
     {
         sealed class Wrapped : IScheduler
         {
-            internal readonly RxScheduler Rx;
+            internal readonly RxScheduler Inner;
 
-            internal Wrapped(RxScheduler rx)
+            internal Wrapped(RxScheduler inner)
             {
-                Rx = rx;
+                Inner = inner;
             }
 
-            public IDisposable Schedule(Action action) => Rx.Schedule(action);
+            public IDisposable Schedule(Action action) => Inner.Schedule(action);
         }
 
         /// <summary>Runs work at the start of the engine's next frame.</summary>
@@ -56,7 +56,7 @@ namespace UniRx
         public static IScheduler MainThread { get; } = new Wrapped(new MainThreadScheduler());
         public static IScheduler ThreadPool { get; } = new Wrapped(ThreadPoolScheduler.Instance);
 
-        internal static RxScheduler Of(IScheduler scheduler) => ((Wrapped)scheduler).Rx;
+        internal static RxScheduler Of(IScheduler scheduler) => ((Wrapped)scheduler).Inner;
     }
 
     public static class Disposable

@@ -85,7 +85,6 @@ public class UniWebViewMessage
 {
     public UniWebViewMessage(string rawMessage)
     {
-        RawMessage = rawMessage;
         var rest = rawMessage.Substring(rawMessage.IndexOf("://", StringComparison.Ordinal) + 3);
         var query = rest.IndexOf('?');
         Path = Uri.UnescapeDataString(query < 0 ? rest : rest.Substring(0, query)).TrimEnd('/');
@@ -94,7 +93,6 @@ public class UniWebViewMessage
             .ToDictionary(kv => Uri.UnescapeDataString(kv[0]), kv => kv.Length > 1 ? Uri.UnescapeDataString(kv[1]) : string.Empty);
     }
 
-    public string RawMessage { get; }
     public string Path { get; }
     public Dictionary<string, string> Args { get; }
 }
