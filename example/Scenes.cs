@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Playables;
@@ -43,11 +44,6 @@ namespace Example
             return go;
         }
 
-        static T Get<T>(GameObject parent, string name) where T : Component
-        {
-            return Util.FindDescendants(parent, name).GetComponent<T>();
-        }
-
         /// <summary>Every scene has an event system and a camera for Camera.main.</summary>
         static void Common()
         {
@@ -86,20 +82,9 @@ namespace Example
             At(Make("G002txt", g000, typeof(Image)), spacing, -5);
             foreach (var name in new[] { "dot1_on", "dot2_on", "dot1_off", "dot2_off", "popup_text1", "popup_text2" }) Make(name, g000, typeof(Image));
             foreach (var name in new[] { "leftBtn", "rightBtn", "selectBtn" }) Make(name, g000, typeof(Button));
-            var story = g000.GetComponent<G000>();
-            story.G001img = Get<Image>(g000, "G001img");
-            story.G002img = Get<Image>(g000, "G002img");
-            story.G001txt = Get<Image>(g000, "G001txt");
-            story.G002txt = Get<Image>(g000, "G002txt");
-            story.dot1_on = Get<Image>(g000, "dot1_on");
-            story.dot2_on = Get<Image>(g000, "dot2_on");
-            story.dot1_off = Get<Image>(g000, "dot1_off");
-            story.dot2_off = Get<Image>(g000, "dot2_off");
-            story.popup_text1 = Get<Image>(g000, "popup_text1");
-            story.popup_text2 = Get<Image>(g000, "popup_text2");
-            story.leftBtn = Get<Button>(g000, "leftBtn");
-            story.rightBtn = Get<Button>(g000, "rightBtn");
-            story.selectBtn = Get<Button>(g000, "selectBtn");
+            // As the inspector does: each public field takes the component of the child of that name.
+            foreach (var field in typeof(G000).GetFields().Where(f => typeof(Component).IsAssignableFrom(f.FieldType)))
+                field.SetValue(g000.GetComponent<G000>(), Util.FindDescendants(g000, field.Name).GetComponent(field.FieldType));
 
             var c001 = Inactive(Make("c001", pageContainer, typeof(C001)));
             var helpPanel = Make("HelpPanel", c001);
