@@ -114,7 +114,8 @@ namespace Example
             WebCamTexture.ShowFrame(pixels, image.Width, image.Height);
         }
 
-        static UniWebView WebView()
+        /// <summary>The web view on screen, if any.</summary>
+        public static UniWebView WebView()
         {
             return Engine.AllObjects().Select(o => o.GetComponent<UniWebView>()).FirstOrDefault(v => v != null && v.Visible);
         }

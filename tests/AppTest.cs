@@ -26,11 +26,7 @@ public abstract class AppTest : IDisposable
 
     static AppTest()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        server = new Server.ApiServer(port);
+        server = new Server.ApiServer(FreePort());
         server.Start();
         Environment.SetEnvironmentVariable("LIP_API_SERVER", server.BaseUrl);
         Console.SetOut(TextWriter.Synchronized(log));
@@ -97,10 +93,16 @@ public abstract class AppTest : IDisposable
         Assert.True(Example.Commands.Run(command));
     }
 
-    protected static GameObject Find(string name)
+    protected static int FreePort()
     {
-        return Engine.AllObjects().FirstOrDefault(o => o.name == name && o.activeInHierarchy);
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
     }
+
+    protected static GameObject Find(string name) => GameObject.Find(name);
 
     protected static bool Shown(string name) => Find(name) != null;
 
@@ -139,7 +141,7 @@ public abstract class AppTest : IDisposable
         Frame();
     }
 
-    protected static UniWebView WebView => Engine.AllObjects().Select(o => o.GetComponent<UniWebView>()).FirstOrDefault(v => v != null && v.Visible);
+    protected static UniWebView WebView => Example.Commands.WebView();
 
     protected static void WaitPage(string page)
     {

@@ -56,10 +56,7 @@ public class LibraryTests : AppTest
         Assert.Equal(server.BaseUrl + "store", Call(CheckVersion.RequestAsync(new CheckVersion.Request { Version = "0" })).Url);
         Assert.Equal("", Call(CheckVersion.RequestAsync(new CheckVersion.Request { Version = "1" })).Url);
 
-        var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var url = $"http://localhost:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-        probe.Stop();
+        var url = $"http://localhost:{FreePort()}/";
         using (var failing = new HttpListener { Prefixes = { url } })
         {
             failing.Start();

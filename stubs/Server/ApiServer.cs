@@ -10,6 +10,7 @@ public sealed class ApiServer : IDisposable
 {
     static readonly Regex MailAddress = new(@"^[A-Za-z0-9._-]+@[A-Za-z0-9-]+(\.[A-Za-z0-9-]+)+$");
     const int Segments = 3;
+    static readonly string[] UserEndpoints = { "autologin", "user/change/email/generate", "user/change/email/confirm", "user/change/nicname", "user/change/password", "serial/register", "content/keys" };
 
     class User
     {
@@ -199,8 +200,7 @@ public sealed class ApiServer : IDisposable
                     ["Cookie"] = $"session={Guid.NewGuid():N}",
                 });
         }
-        var userEndpoints = new[] { "autologin", "user/change/email/generate", "user/change/email/confirm", "user/change/nicname", "user/change/password", "serial/register", "content/keys" };
-        if (!userEndpoints.Contains(path)) return null;
+        if (!UserEndpoints.Contains(path)) return null;
         var identify = Str("Identify");
         if (!identifies.TryGetValue(identify, out var name)) return State("NoAuth");
         var user = users[name];

@@ -1,7 +1,6 @@
 // Stand-in for the UniWebView plug-in: loads pages for real (a local file must exist, an HTTP page is fetched) and renders nothing.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -35,9 +34,7 @@ public class UniWebView : MonoBehaviour
             string failure = null;
             try
             {
-                var uri = new Uri(url);
-                if (uri.IsFile && !File.Exists(uri.LocalPath)) failure = "file not found";
-                else if (!uri.IsFile) await UnityEngine.Http.GetBytes(url);
+                await UnityEngine.Http.GetBytes(url);
             }
             catch (Exception e)
             {
