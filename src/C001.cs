@@ -134,7 +134,7 @@ public class C001 : MonoBehaviour {
                                           }
                                       });
             } else {
-                // No alert is shown on this path, so the web view stays hidden.
+                AlertUtil.ShowAlert(this.gameObject, "X001", null).Subscribe(_ => { }, () => { _webView.Show(); });
                 EndLoading();
             }
         }

@@ -97,10 +97,14 @@ internal class DecryptionProxy : IDisposable {
 
 			byte[] buffer = null;
 			// The bare prefix maps to stream.m3u8.
-			if (string.IsNullOrWhiteSpace(path)) {
-				buffer = await (source == null ? null : source.Read("stream.m3u8"));
-			} else {
-				buffer = await (source == null ? null : source.Read(path));
+			try {
+				if (string.IsNullOrWhiteSpace(path)) {
+					buffer = await (source == null ? null : source.Read("stream.m3u8"));
+				} else {
+					buffer = await (source == null ? null : source.Read(path));
+				}
+			} catch (Exception ex) {
+				Console.WriteLine(ex.Message);
 			}
 
 			if (buffer != null) {

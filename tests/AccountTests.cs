@@ -24,6 +24,11 @@ public class AccountTests : AppTest
     public void SignUpMailsACodeThenRegistersAndLogsIn()
     {
         OpenTab("Btn_Login", "C-1_android.html");
+        Run("web E1_Click");
+        WaitAlert("X-001");
+        Answer();
+        Assert.True(WebView.Visible);
+        Assert.DoesNotContain("/user/signup/generate", Log);
         Run("web E1_Click UserName=not-an-address");
         WaitAlert("K-004");
         Answer();

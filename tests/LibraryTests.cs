@@ -131,7 +131,7 @@ public class LibraryTests : AppTest
     }
 
     [Fact]
-    public void TheProxyDecryptsWithItsCallersKeyPassesPlainBytesAndRefusesOtherPaths()
+    public void TheProxyDecryptsWithItsCallersKeyPassesPlainBytesAndRefusesOtherPathsAndFailedReads()
     {
         var folder = Path.Combine(DeviceInfoService.ContentsPath, "proxy");
         Directory.CreateDirectory(folder);
@@ -158,6 +158,12 @@ public class LibraryTests : AppTest
             var url = proxy.Start();
             Assert.Equal(data, Get(url + "plain.bin").Item2);
             Assert.Equal(HttpStatusCode.NotFound, Get(url.Substring(0, url.Length - 17) + "other/plain.bin").Item1);
+        }
+        using (var proxy = new DecryptionProxy(null, server.BaseUrl + "files/c10illust/"))
+        {
+            var url = proxy.Start();
+            Assert.Equal(HttpStatusCode.NotFound, Get(url + "seg99.ts").Item1);
+            Assert.Equal(HttpStatusCode.OK, Get(url + "seg0.ts").Item1);
         }
     }
 }
