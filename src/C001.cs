@@ -202,13 +202,16 @@ public class C001 : MonoBehaviour {
                 res.Subscribe(r => {
                                   EndLoading();
                                   // Loading ends before LoginAs finishes; the menu changes only
-                                  // after it succeeds, and the web view is not re-shown here.
+                                  // after it succeeds, and a failure alerts and re-shows the web view.
                                   CredentialDataRepository.LoginAs(r.Content.Identify)
                                                           .Subscribe(
                                                               success => {
                                                                   globalMenu.ChangePage(GlobalMenuScene.PageType.Story
                                                                                        );
                                                                   globalMenu.SetX001DefaultPage();
+                                                              }, e => {
+                                                                  AlertUtil.ShowAlert(this.gameObject, e is RestNetworkException ? "X002" : "X001", null)
+                                                                           .Subscribe(_ => { }, () => { _webView.Show(); });
                                                               }, () => { });
                               }, err => {
                                   EndLoading();

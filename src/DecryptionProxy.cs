@@ -68,7 +68,7 @@ internal class DecryptionProxy : IDisposable {
 			}
 		}
 
-		// Handles one request at a time on a pool thread while alive is set.
+		// Handles one request at a time on a pool thread while alive is set and a listener started.
 		this.loopTask = Task.Run(() => {
 			this.loop();
 		});
@@ -77,7 +77,7 @@ internal class DecryptionProxy : IDisposable {
 	}
 
 	private void loop() {
-		while (this.alive) {
+		while (this.alive && this.host != null) {
 			try {
 				this.process().Wait();
 			} catch (Exception ex) {

@@ -93,6 +93,7 @@ public class G000 : MonoBehaviour
                     // Touch Begin
                     if (touch.phase == TouchPhase.Began)
                     {
+                        touchMoveSpeed = 0;
                         isLeftBtnPressed = false;
                         isRightBtnPressed = false;
                     }
@@ -140,9 +141,9 @@ public class G000 : MonoBehaviour
                             isRightBtnPressed = false;
                         }
 
-                        // Clearing the event system ends the drag check until a new selection is
+                        // Clearing the selection ends the drag check until a new selection is
                         // made.
-                        EventSystem.current = null;
+                        EventSystem.current.SetSelectedGameObject(null);
                     }
                 }
             }

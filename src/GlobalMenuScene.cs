@@ -113,13 +113,14 @@ public class GlobalMenuScene : MonoBehaviour
 
     public void ChangePage(PageType pageType)
     {
+        var lastPage = CurrentPage;
         CurrentPage = pageType;
         // Showing Top also deactivates this object, which disables child pages and their OnDisable
         // hooks.
         appearA001(pageType == PageType.Top);
 
         // Reselecting Setting reloads its default page, so the web view leaves any subpage.
-        if (CurrentPage == PageType.Setting && pageType == PageType.Setting)
+        if (lastPage == PageType.Setting && pageType == PageType.Setting)
         {
             SetX001DefaultPage();
         }

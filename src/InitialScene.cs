@@ -62,6 +62,7 @@ public class InitialScene : MonoBehaviour
                         {
                             Util.Log($"App version {DeviceInfoService.AppVersion} OK");
                             ContentInfoRepository.SyncFromServer()
+                                .Catch((Exception _) => Observable.Return(ContentInfoRepository.Instance.Value))
                                 .ContinueWith(_ => CredentialDataRepository.TryAutoLogin())
                                 .Subscribe(
                                     _ => { },

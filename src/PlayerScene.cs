@@ -767,7 +767,7 @@ public class PlayerScene : MonoBehaviour {
 
     // skipUpdateCount lets playMedia, seekMedia, syncMedia and the end handling pause the state
     // machine for some frames. Each of them adds to it.
-    if ((--skipUpdateCount) > 0) {
+    if (skipUpdateCount > 0 && (--skipUpdateCount) > 0) {
       return;
     }
 

@@ -31,7 +31,7 @@ public class PrologueScene : MonoBehaviour
 	private PlayerState state;
 	/// <summary>
 	/// Frames during which state handling is skipped. Pause, Play and Seek each add to it, and
-	/// every Update subtracts one before the check.
+	/// every Update subtracts one, down to zero, before the check.
 	/// </summary>
 	private int skipUpdateCount;
 	private GameObject viewIllust;
@@ -157,7 +157,7 @@ public class PrologueScene : MonoBehaviour
 		{
 			hideUI();
 		}
-		else if (Input.GetKeyDown(KeyCode.Escape))
+		if (Input.GetKeyDown(KeyCode.Escape))
 		{
 			if (player != null)
 				player.Pause();
@@ -172,7 +172,8 @@ public class PrologueScene : MonoBehaviour
 		// The position is in milliseconds, e.g. 83500 becomes 83.5 s.
 		float current = z / 1000f;
 
-		--skipUpdateCount;
+		if (skipUpdateCount > 0)
+			--skipUpdateCount;
 		if (skipUpdateCount > 0)
 			return;
 

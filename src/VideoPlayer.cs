@@ -6,8 +6,8 @@ using Gvr.Internal;
 
 
 /// <summary>
-/// Starts the Gvr video on load, resumes it on touch while it is paused, and returns to MainUI on
-/// Escape.
+/// Starts the Gvr video on load, resumes it on touch while it is paused, and returns to the global
+/// menu on Escape.
 /// </summary>
 public class VideoPlayer : MonoBehaviour
 {
@@ -28,7 +28,7 @@ public class VideoPlayer : MonoBehaviour
         
         if (Input.GetKeyDown(KeyCode.Escape))
 		{
-			StartCoroutine(LoadSceneAndDevice("MainUI", false, "None"));
+			StartCoroutine(LoadSceneAndDevice(GlobalMenuScene.Scene.Name, false, "None"));
         }
 	}
 
@@ -58,5 +58,7 @@ public class VideoPlayer : MonoBehaviour
 		InputTracking.Recenter();
 
 		yield return null;
+
+		yield return SceneManager.LoadSceneAsync(scene);
 	}
 }

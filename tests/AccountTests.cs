@@ -99,6 +99,12 @@ public class AccountTests : AppTest
         Answer();
         UnityEngine.Application.internetReachability = UnityEngine.NetworkReachability.ReachableViaLocalAreaNetwork;
         Run($"web C2_Click UserID={user.Name} Password={user.Password}");
+        UnityEngine.Application.internetReachability = UnityEngine.NetworkReachability.NotReachable;
+        WaitAlert("X-002");
+        Answer();
+        Assert.True(WebView.Visible);
+        UnityEngine.Application.internetReachability = UnityEngine.NetworkReachability.ReachableViaLocalAreaNetwork;
+        Run($"web C2_Click UserID={user.Name} Password={user.Password}");
         Until(() => Shown("G000"), "story page");
         Assert.True(Shown("Btn_Logined"));
         var identify = CredentialDataRepository.Identify;

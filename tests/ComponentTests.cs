@@ -64,6 +64,7 @@ public class ComponentTests : AppTest
         Frame();
         Assert.Equal("None", XRSettings.loadedDeviceName);
         Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
+        Until(() => Engine.CurrentScene == "GlobalMenuScene", "menu");
     }
 
     [Fact]

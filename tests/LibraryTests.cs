@@ -27,6 +27,9 @@ public class LibraryTests : AppTest
     [Fact]
     public void TheAccountCallsMapTheServersStatesToExceptions()
     {
+        UnityEngine.Application.internetReachability = UnityEngine.NetworkReachability.NotReachable;
+        Assert.Throws<RestNoNetworkException>(() => Call(AutoLogin.RequestAsync()));
+        UnityEngine.Application.internetReachability = UnityEngine.NetworkReachability.ReachableViaLocalAreaNetwork;
         Assert.Throws<RestUnauthorizedException>(() => Call(AutoLogin.RequestAsync()));
         var identify = LoginNewUser();
         var me = Call(AutoLogin.RequestAsync());

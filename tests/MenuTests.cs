@@ -47,6 +47,22 @@ public class MenuTests : AppTest
     }
 
     [Fact]
+    public void AFailedCatalogueRequestStillOpensTheMenu()
+    {
+        System.Environment.SetEnvironmentVariable("LIP_API_SERVER", $"http://localhost:{FreePort()}/");
+        try
+        {
+            StartApp();
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("LIP_API_SERVER", server.BaseUrl);
+        }
+        Assert.Contains("/contents", Log);
+        Assert.True(Shown("topPage"));
+    }
+
+    [Fact]
     public void EachTabShowsItsPageAloneInWhite()
     {
         StartApp();

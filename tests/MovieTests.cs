@@ -133,6 +133,9 @@ public class MovieTests : AppTest
         Assert.True(Seconds("movieViewSound") > paused);
 
         Run("slide slider 4.5");
+        Frame();
+        Frame();
+        Assert.DoesNotContain("Seeked", Log);
         Until(() => Seconds("movieViewSound") >= 4.5f, "seek");
         Run("slide slider 0");
         Until(() => Seconds("movieViewSound") < 1f, "seek back");
@@ -232,6 +235,10 @@ public class MovieTests : AppTest
         Until(() => Engine.CurrentScene == "PrologueScene", "prologue");
         WaitPlaying("movieViewIllust");
         Wait(3.5f);
+        Run("slide slider 0");
+        Frame();
+        Frame();
+        Assert.Equal(MediaPlayerCtrl.MEDIAPLAYER_STATE.PAUSED, Player("movieViewIllust").GetCurrentState());
         Run("key Escape");
         Until(() => Engine.CurrentScene == "GlobalMenuScene", "menu");
 

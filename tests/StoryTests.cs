@@ -45,6 +45,7 @@ public class StoryTests : AppTest
         Frame();
         Run("release");
         Until(() => X("G002img") == 0, "flicked to item 2");
+        Assert.Null(UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
         Run("click selectBtn");
         Until(() => Engine.CurrentScene == "ContentScene", "chapter menu");
         Assert.Equal(2, ContentScene.ContentNumber);

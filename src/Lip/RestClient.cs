@@ -21,7 +21,7 @@ namespace Lip
                 .Catch((Exception ex)
                     =>
                 {
-                    throw new RestNetworkException(ex.Message);
+                    throw ex as RestNoNetworkException ?? new RestNetworkException(ex.Message);
                 })
                 .Select(res => RestResponse<T>.Parse(res, uri.AbsolutePath, ignoreError));
         }
