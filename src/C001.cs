@@ -274,15 +274,15 @@ public class C001 : MonoBehaviour {
         var wv = go.AddComponent<UniWebView>();
         // A Y03 load arrives from the help button, so the panel is hidden and the help page shown
         // in the web view.
-        wv.OnPageFinished += (view, success, errorMessage) => {
-            if (success == 200) {
+        wv.OnPageFinished += (view, statusCode, url) => {
+            if (statusCode == 200) {
                 if (view.Url.Contains("E-2.html")) {
                 } else if (view.Url.Contains("Y03.html")) {
                     HelpPanel.SetActive(false);
                     WebViewInstance.Show();
                 }
             } else {
-                Debug.LogError("Loading failed: " + errorMessage);
+                Debug.LogError("Loading failed: " + url);
             }
         };
         wv.SetShowToolbar(false, false, true, false);

@@ -50,11 +50,11 @@ internal class DecryptionProxy : IDisposable {
 
 	public string Start() {
 		var tryCount = 10;
-		var r = new Random();
+		var random = new Random();
 		// Up to 10 tries, each with a random port from 10000 to 19999 and a random 16-character
 		// path segment; if all fail, host stays null.
 		while (this.host == null && tryCount-- > 0) {
-			var port = 10000 + r.Next(10000);
+			var port = 10000 + random.Next(10000);
 			var name = Guid.NewGuid().ToString("N").Substring(0, 16);
 			var uriPrefix = string.Format("http://127.0.0.1:{0}/{1}/", port, name);
 			try {

@@ -43,7 +43,7 @@ public class GlobalMenuScene : MonoBehaviour
         Setting,
     }
 
-    private GameObject topBtn, storyBtn, loginBtn, setttingBtn, loginedBtn;
+    private GameObject topBtn, storyBtn, loginBtn, settingBtn, loginedBtn;
     private Dictionary<PageType, GameObject> pages;
 
     // Start is called before the first frame update
@@ -52,7 +52,7 @@ public class GlobalMenuScene : MonoBehaviour
         topBtn = GameObject.Find("Btn_Top");
         storyBtn = GameObject.Find("Btn_Story");
         loginBtn = GameObject.Find("Btn_Login");
-        setttingBtn = GameObject.Find("Btn_Setting");
+        settingBtn = GameObject.Find("Btn_Setting");
         loginedBtn = GameObject.Find("Btn_Logined");
 
         // Top has no entry here because it is shown through topPage rather than pageContainer.
@@ -81,7 +81,7 @@ public class GlobalMenuScene : MonoBehaviour
               ChangePage(PageType.Login);
           }
         );
-        setttingBtn.GetComponent<Button>().onClick.AddListener(
+        settingBtn.GetComponent<Button>().onClick.AddListener(
           () =>
           {
               ChangePage(PageType.Setting);
@@ -146,7 +146,7 @@ public class GlobalMenuScene : MonoBehaviour
         topBtn.GetComponent<Image>().color = CurrentPage == PageType.Top ? currentColor : normalColor;
         storyBtn.GetComponent<Image>().color = CurrentPage == PageType.Story ? currentColor : normalColor;
         loginBtn.GetComponent<Image>().color = CurrentPage == PageType.Login ? currentColor : normalColor;
-        setttingBtn.GetComponent<Image>().color = CurrentPage == PageType.Setting ? currentColor : normalColor;
+        settingBtn.GetComponent<Image>().color = CurrentPage == PageType.Setting ? currentColor : normalColor;
         loginedBtn.GetComponent<Image>().color = normalColor;
 
         // Exactly one page stays active, and none when the page is Top.

@@ -423,7 +423,7 @@ public class K000 : MonoBehaviour
     #endregion
 
     #region ストリームボタンクリック処理
-    private void SreamingEvent(MovieType type)
+    private void StreamingEvent(MovieType type)
     {
         AlertUtil.ClearTemporarySkipSetting();
 
@@ -509,7 +509,7 @@ public class K000 : MonoBehaviour
             this.Parent = k000.gameObject;
             // Each panel finds its buttons by name under the screen, for example "btn_3d_mono_dl"
             // for the mono VR panel.
-            this.Streaming.onClick.AddListener(() => k000.SreamingEvent(type));
+            this.Streaming.onClick.AddListener(() => k000.StreamingEvent(type));
             this.Download.onClick.AddListener(() => k000.DownloadEvent(type));
             this.Cancel.onClick.AddListener(() => k000.CancelEvent(type));
 

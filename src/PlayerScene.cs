@@ -297,12 +297,12 @@ public class PlayerScene : MonoBehaviour {
     setCamera();
     Util.Log("PlayerScene.Start(): setCamera");
 
-    var shader1 = Resources.Load("Player/VideoLeftAndroid") as Material;
-    var shader2 = Resources.Load("Player/VideoRightAndroid") as Material;
-    Util.Log(String.Format("set material {0} {1}", GameObject.Find("movieSphere").GetComponent<MeshRenderer>().materials[0], shader1));
-    Util.Log(String.Format("set material {0} {1}", GameObject.Find("movieSphereRight").GetComponent<MeshRenderer>().materials[0], shader2));
-    GameObject.Find("movieSphere").GetComponent<MeshRenderer>().materials = new Material[] { shader1 };
-    GameObject.Find("movieSphereRight").GetComponent<MeshRenderer>().materials = new Material[] { shader2 };
+    var leftMaterial = Resources.Load("Player/VideoLeftAndroid") as Material;
+    var rightMaterial = Resources.Load("Player/VideoRightAndroid") as Material;
+    Util.Log(String.Format("set material {0} {1}", GameObject.Find("movieSphere").GetComponent<MeshRenderer>().materials[0], leftMaterial));
+    Util.Log(String.Format("set material {0} {1}", GameObject.Find("movieSphereRight").GetComponent<MeshRenderer>().materials[0], rightMaterial));
+    GameObject.Find("movieSphere").GetComponent<MeshRenderer>().materials = new Material[] { leftMaterial };
+    GameObject.Find("movieSphereRight").GetComponent<MeshRenderer>().materials = new Material[] { rightMaterial };
 
     StartCoroutine(loadMovie());
 
@@ -835,24 +835,24 @@ public class PlayerScene : MonoBehaviour {
       audioAheadTimes.Dequeue();
     }
 
-    float mvat = videoAheadTimes.Average();
-    float maat = audioAheadTimes.Average();
+    float videoAheadAverage = videoAheadTimes.Average();
+    float audioAheadAverage = audioAheadTimes.Average();
 
     // This is an exponential moving average with weight 0.2. For example, 0.8 × 0.02 + 0.2 × 0.12
     // gives 0.04. The smoothed value feeds the next syncTime, while the raw window average decides
     // whether to resync.
-    videoAheadtime = videoAheadtime * 0.8f + mvat * 0.2f;
-    audioAheadtime = audioAheadtime * 0.8f + maat * 0.2f;
+    videoAheadtime = videoAheadtime * 0.8f + videoAheadAverage * 0.2f;
+    audioAheadtime = audioAheadtime * 0.8f + audioAheadAverage * 0.2f;
 
     // A resync happens only when the window average drifts past syncThreshold (0.1 s). Smaller
     // drift is absorbed by the smoothed offsets.
-    if (Math.Abs(mvat) > syncThreshold) {
+    if (Math.Abs(videoAheadAverage) > syncThreshold) {
       Util.Log(String.Format("director sync out: {0:0.000} <-> {1:0.000}", director.time, videoPos));
       syncTime();
     }
 
-    if (Math.Abs(maat) > syncThreshold) {
-      Util.Log(String.Format("Audio sync out: {0}", maat));
+    if (Math.Abs(audioAheadAverage) > syncThreshold) {
+      Util.Log(String.Format("Audio sync out: {0}", audioAheadAverage));
       syncTime();
     }
   }

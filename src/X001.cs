@@ -107,10 +107,10 @@ public class X001 : MonoBehaviour
                 }
               );
         };
-        webView.OnPageFinished += (view, success, errorMessage) =>
+        webView.OnPageFinished += (view, statusCode, url) =>
         {
             // 正常にページが読み込めた時
-            if (success == 200)
+            if (statusCode == 200)
             {
                 if (view.Url.Contains("X.html"))
                 { // 正しく読み込めているか一応確認
@@ -136,7 +136,7 @@ public class X001 : MonoBehaviour
             }
             else
             {
-                Debug.LogError($"Loading failed: {errorMessage}");
+                Debug.LogError($"Loading failed: {url}");
             }
         };
         // The view frame tracks this RectTransform, and UpdateFrame refreshes it after layout

@@ -78,8 +78,8 @@ namespace Lip
 
         static string getDeviceID()
         {
-            using (var up = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
-            using (var activity = up.GetStatic<AndroidJavaObject>("currentActivity"))
+            using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+            using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
             using (var contentResolver = activity.Call<AndroidJavaObject>("getContentResolver"))
             using (var secure = new AndroidJavaClass("android.provider.Settings$Secure"))
             {
@@ -92,16 +92,16 @@ namespace Lip
         /// </summary>
         static string getAppVersion()
         {
-            using (var up = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
-            using (var activity = up.GetStatic<AndroidJavaObject>("currentActivity"))
+            using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+            using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
             using (var context = activity.Call<AndroidJavaObject>("getApplicationContext"))
-            using (var whatever = context.Call<AndroidJavaObject>("getPackageManager"))
-            using (var pm = new AndroidJavaClass("android.content.pm.PackageManager"))
+            using (var packageManager = context.Call<AndroidJavaObject>("getPackageManager"))
+            using (var packageManagerClass = new AndroidJavaClass("android.content.pm.PackageManager"))
             {
                 // getActivities
                 var pkg = context.Call<string>("getPackageName");
-                var ga = pm.GetStatic<int>("GET_ACTIVITIES");
-                using (var info = whatever.Call<AndroidJavaObject>("getPackageInfo", pkg, ga))
+                var getActivities = packageManagerClass.GetStatic<int>("GET_ACTIVITIES");
+                using (var info = packageManager.Call<AndroidJavaObject>("getPackageInfo", pkg, getActivities))
                 {
                     int ver = info.Get<int>("versionCode");
                     return ver.ToString();
@@ -114,8 +114,8 @@ namespace Lip
         /// </summary>
         static string getInternalDirectory(string folderName)
         {
-            using (var up = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
-            using (var activity = up.GetStatic<AndroidJavaObject>("currentActivity"))
+            using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+            using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
             using (var dir = activity.Call<AndroidJavaObject>("getDir", folderName, 0))
             {
                 return dir.Call<string>("getCanonicalPath");
@@ -129,33 +129,33 @@ namespace Lip
         static string getExternalDirectory(string folderName)
         {
             // Provisional value; the primary external directory below replaces it.
-            string fp = Path.Combine(Application.persistentDataPath, folderName);
+            string folderPath = Path.Combine(Application.persistentDataPath, folderName);
             string path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             using (var arr = new AndroidJavaClass("java.lang.reflect.Array"))
-            using (var up = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
-            using (var activity = up.GetStatic<AndroidJavaObject>("currentActivity"))
+            using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+            using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
             using (var ext = activity.Call<AndroidJavaObject>("getExternalFilesDir", new object[] { null }))
             using (var exts = activity.Call<AndroidJavaObject>("getExternalFilesDirs", new object[] { null }))
             {
-                var path1 = ext.Call<string>("getCanonicalPath");
-                fp = Path.Combine(path1, folderName);
+                var primaryPath = ext.Call<string>("getCanonicalPath");
+                folderPath = Path.Combine(primaryPath, folderName);
                 int len = arr.CallStatic<int>("getLength", exts);
                 for (int i = 0; i < len; i++)
                 {
-                    var path2 = arr.CallStatic<AndroidJavaObject>("get", exts, i)?.Call<string>("getCanonicalPath");
+                    var otherPath = arr.CallStatic<AndroidJavaObject>("get", exts, i)?.Call<string>("getCanonicalPath");
                     // Blank entries, such as an unmounted volume, and the primary directory itself
                     // are skipped.
-                    if (!string.IsNullOrWhiteSpace(path2) && path2 != path1)
+                    if (!string.IsNullOrWhiteSpace(otherPath) && otherPath != primaryPath)
                     {
-                        fp = Path.Combine(path2, folderName);
+                        folderPath = Path.Combine(otherPath, folderName);
                         break;
                     }
                 }
             };
             // Creating the folder here lets callers write into it at once; an existing folder is
             // left as is.
-            Directory.CreateDirectory(fp);
-            return fp;
+            Directory.CreateDirectory(folderPath);
+            return folderPath;
         }
     }
 }
