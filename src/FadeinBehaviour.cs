@@ -15,7 +15,7 @@ public class FadeinBehaviour : MonoBehaviour
     void Start()
 	{
 		Canvas fadeCanvas = gameObject.AddComponent<Canvas>();
-		GraphicRaycaster fadeRaycaster = gameObject.AddComponent<GraphicRaycaster>() as GraphicRaycaster;
+		gameObject.AddComponent<GraphicRaycaster>();
 		fadeCanvas.renderMode = RenderMode.ScreenSpaceOverlay;
 		// Order 100 draws above the other canvases. The raycaster lets the image block touches
 		// during the fade.

@@ -513,10 +513,9 @@ public class K000 : MonoBehaviour
             this.Download.onClick.AddListener(() => k000.DownloadEvent(type));
             this.Cancel.onClick.AddListener(() => k000.CancelEvent(type));
 
-            var playButton = this.Play;
             // The play button may be absent from a panel, so its listener is added only when it is
             // found.
-            playButton?.onClick.AddListener(() => k000.PlayEvent(type));
+            this.Play?.onClick.AddListener(() => k000.PlayEvent(type));
         }
 
         /// <summary>

@@ -63,9 +63,7 @@ public class PrologueScene : MonoBehaviour
 		bottomPanel = Util.FindDescendants(gameObject, "BottomPanel");
 
 		this.slider = Util.FindDescendants(gameObject, "slider").GetComponent<Slider>();
-		GameObject back = Util.FindDescendants(gameObject, "btn_back");
-		Button back_button = back.GetComponent<Button>();
-		back_button.onClick.AddListener(() => {
+		Util.FindDescendants(gameObject, "btn_back").GetComponent<Button>().onClick.AddListener(() => {
 			if (player != null)
 				player.Pause();
 			StartCoroutine(SceneUtil.Load(GlobalMenuScene.Scene));
@@ -168,9 +166,8 @@ public class PrologueScene : MonoBehaviour
 		if (this.player == null)
 			return;
 
-		int z = this.player.GetSeekPosition();
 		// The position is in milliseconds, e.g. 83500 becomes 83.5 s.
-		float current = z / 1000f;
+		float current = this.player.GetSeekPosition() / 1000f;
 
 		if (skipUpdateCount > 0)
 			--skipUpdateCount;
@@ -286,7 +283,7 @@ public class PrologueScene : MonoBehaviour
 		this.skipUpdateCount += 3;	 // pause と seek と play の実行後は3
 		this.player.Pause();
         // Clamps to 0..maxValue, e.g. -2 becomes 0. The player seeks in milliseconds.
-        videoPosSec = (float)System.Math.Max(0, System.Math.Min(slider.maxValue, videoPosSec));
+        videoPosSec = System.Math.Max(0, System.Math.Min(slider.maxValue, videoPosSec));
 		this.player.SeekTo((int)(videoPosSec * 1000));
         this.slider.value = videoPosSec;
 		this.state = PlayerState.Seek;

@@ -22,7 +22,7 @@ internal static class SceneUtil
         var alpha = 0f;
         var fadeCanvasObject = new GameObject("_CanvasFade");
         var fadeCanvas = fadeCanvasObject.AddComponent<Canvas>();
-        var fadeRaycaster = fadeCanvasObject.AddComponent<GraphicRaycaster>() as GraphicRaycaster;
+        fadeCanvasObject.AddComponent<GraphicRaycaster>();
         fadeCanvas.renderMode = RenderMode.ScreenSpaceOverlay;
         fadeCanvas.sortingOrder = 100;
         	

@@ -103,8 +103,7 @@ namespace Lip
                 var getActivities = packageManagerClass.GetStatic<int>("GET_ACTIVITIES");
                 using (var info = packageManager.Call<AndroidJavaObject>("getPackageInfo", pkg, getActivities))
                 {
-                    int ver = info.Get<int>("versionCode");
-                    return ver.ToString();
+                    return info.Get<int>("versionCode").ToString();
                 }
             }
         }
@@ -130,7 +129,6 @@ namespace Lip
         {
             // Provisional value; the primary external directory below replaces it.
             string folderPath = Path.Combine(Application.persistentDataPath, folderName);
-            string path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             using (var arr = new AndroidJavaClass("java.lang.reflect.Array"))
             using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
             using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
