@@ -157,8 +157,8 @@ public class C001 : MonoBehaviour {
 
                 // Login runs only after register succeeds, so a failure in either step reaches the
                 // same error handler.
-                res.ContinueWith((res2) => {
-                       return Lip.CredentialDataRepository.LoginAs(res2.Content.Identify);
+                res.ContinueWith((registered) => {
+                       return Lip.CredentialDataRepository.LoginAs(registered.Content.Identify);
                    })
                    .Subscribe(r => {
                                   EndLoading();
